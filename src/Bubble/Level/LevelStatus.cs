@@ -1,0 +1,11 @@
+namespace Bubble.Level
+{
+    public enum LevelStatus
+    {
+        None,
+        Unlock,
+        Locked,
+        Passed,
+        Success,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Bubble.Utility
+{
+    public enum TimeLength
+    {
+        Min,
+        Short,
+        Normal,
+        Long
+    }
+}
