@@ -254,7 +254,7 @@ namespace Bubble
                 return;
             }
             // 修改list
-            var insertPos = Mathf.RoundToInt(((Vector2.SignedAngle(transform.up, where) + 360) % 360) / 360);
+            var insertPos = Mathf.RoundToInt(((Vector2.SignedAngle(transform.up, where) + 360) % 360) / 360 * pointsNum) % pointsNum;
             if (num > pointsNum)
             {
                 for (var i = insertPos; i < insertPos + num - pointsNum; i++)
