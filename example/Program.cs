@@ -21,7 +21,7 @@ while ((line = Console.ReadLine()) != null)
     {
         Run(words);
     }
-    catch (Exception e) when (e is IndexOutOfRangeException or FormatException or NullReferenceException)
+    catch (Exception e) when (e is IndexOutOfRangeException or ArgumentOutOfRangeException or FormatException or NullReferenceException)
     {
         Console.WriteLine($"cannot do '{line}': check its words and names");
     }
@@ -42,8 +42,9 @@ void Run(string[] w)
         case "hit": Scene.Hit(Object(w[1]), Object(w[2]), float.Parse(w[3])); break;
         case "enter": Scene.Trigger("OnTriggerEnter2D", Object(w[1]), Object(w[2])); break;
         case "exit": Scene.Trigger("OnTriggerExit2D", Object(w[1]), Object(w[2])); break;
+        case "music": BgmPlayer.Instance.Change(int.Parse(w[1])); break;
         case "show": Show(); break;
-        default: Console.WriteLine($"unknown command: {w[0]} (press, release, tap, wait, hit, enter, exit, show)"); break;
+        default: Console.WriteLine($"unknown command: {w[0]} (press, release, tap, wait, hit, enter, exit, music, show)"); break;
     }
 }
 
@@ -76,5 +77,5 @@ void Show()
     Console.WriteLine("entities: " + string.Join(", ", Enumerable.Range(0, entities.childCount).Select(i => entities.GetChild(i).name)));
     Console.WriteLine($"camera: size {MainCam.Instance.Main.orthographicSize:0.00} at {(Vector2)MainCam.Instance.transform.position}");
     var music = BgmPlayer.Instance.GetComponent<AudioSource>();
-    Console.WriteLine($"music: {music.clip?.name} volume {music.volume:0.00}; cursor {Cursor.lockState}");
+    Console.WriteLine($"music: {music.clip?.name} volume {music.volume:0.00}; cursor {Cursor.lockState}; time scale {Time.timeScale:0.0}");
 }
