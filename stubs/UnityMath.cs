@@ -77,7 +77,7 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector2Int v) => new(v.x, v.y);
         public bool Equals(Vector2Int o) => this == o;
         public override bool Equals(object o) => o is Vector2Int v && v == this;
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override int GetHashCode() => x ^ (y << 2);
     }
 
     public struct Vector3Int

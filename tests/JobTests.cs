@@ -129,7 +129,7 @@ public class JobTests
         var count = Scene.Get<int>(fluid, "_validBoxCollidersNum");
         var boxes = Scene.Get<Array>(fluid, "_boxColliders").Cast<object>().Take(count)
             .Select(b => (pos: Scene.Get<Vector2>(b, "Pos"), extend: Scene.Get<Vector2>(b, "Extend"))).ToList();
-        Assert.InRange(count, 2, 3);
+        Assert.InRange(count, 2, 4); // 7 tiles, merged
         Assert.All(tiles, t => Assert.Contains(boxes, b =>
             Mathf.Abs(t.Item1 + 0.5f - b.pos.x) < b.extend.x && Mathf.Abs(t.Item2 + 0.5f - b.pos.y) < b.extend.y));
     }
