@@ -175,7 +175,6 @@ namespace UnityEngine
         public static Color green => new(0, 1, 0);
         public static Color blue => new(0, 0, 1);
         public static Color cyan => new(0, 1, 1);
-        public static Color Lerp(Color a, Color b, float t) => a + (b - a) * t;
         public static Color operator +(Color a, Color b) => new(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
         public static Color operator -(Color a, Color b) => new(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
         public static Color operator *(Color a, float d) => new(a.r * d, a.g * d, a.b * d, a.a * d);

@@ -342,12 +342,10 @@ namespace UnityEngine.InputSystem
         private readonly List<string> _positive = new(), _negative = new();
         private bool _enabled;
         private float _value;
-        public readonly string name;
         public event Action<CallbackContext> started, performed, canceled;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
-            this.name = name;
             if (binding != null) AddBinding(binding);
         }
 

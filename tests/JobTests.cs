@@ -261,8 +261,10 @@ public class JobTests
     {
         EnterLevel1();
         Assert.Equal(1, EntityLocate.Instance.transform.childCount);
+        var level = SelectLevel.Instance.CurrentLevel.transform;
         Tap("escape");
-        Scene.Frames(8);
+        Hold("d", 8);
+        Assert.Equal(0, level.eulerAngles.z);
         Assert.Equal(0, EntityLocate.Instance.transform.childCount);
         Assert.All(_scene.Bubbles(), b => Assert.True(b.SpriteShape.spriteShapeRenderer.color.a < 0.5f));
         Scene.Frames(30);
