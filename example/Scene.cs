@@ -104,7 +104,6 @@ public class Scene
         Set(core, "minRadius", radius * 2 / 3);
         Set(core, "maxRadius", radius * 4 / 3);
         go.GetComponent<CircleCollider2D>().radius = radius * 2 / 3;
-        go.GetComponent<PolygonCollider2D>().isTrigger = true;
         go.GetComponent<Rigidbody2D>().mass = radius + so.MassOffset;
         Set(go.GetComponent<BubbleInteract>(), "togetherSplitNeedSpeed", new Vector2(1, 4));
         return core;

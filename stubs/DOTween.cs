@@ -107,7 +107,7 @@ namespace DG.Tweening
     {
         internal static readonly List<Tween> Running = new();
 
-        public static Sequence Sequence(object target = null) => Add(new Sequence { target = target, ease = Ease.Linear });
+        public static Sequence Sequence(object target = null) => Add(new Sequence { target = target });
 
         internal static T Add<T>(T tween) where T : Tween
         {

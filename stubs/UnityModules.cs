@@ -21,7 +21,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger;
     }
 
     public class CircleCollider2D : Collider2D
@@ -109,8 +108,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<string, Texture> _textures = new();
-        public void SetTexture(string property, Texture texture) => _textures[property] = texture;
+        public void SetTexture(string property, Texture texture) { }
     }
 
     public class SpriteRenderer : Component
@@ -241,13 +239,7 @@ namespace UnityEngine.Tilemaps
     {
         public Vector3 cellSize = Vector3.one;
         public List<Vector3Int> cells = new();
-        public List<TileBase> tiles = new();
-
-        public void SetTile(Vector3Int cell, TileBase tile)
-        {
-            cells.Add(cell);
-            tiles.Add(tile);
-        }
+        public void SetTile(Vector3Int cell, TileBase tile) => cells.Add(cell);
 
         public bool HasTile(Vector3Int cell) => cells.Contains(cell);
 
@@ -310,7 +302,7 @@ namespace UnityEngine.InputSystem
         public static Keyboard current = new();
         internal readonly List<InputAction> actions = new();
         private readonly HashSet<string> _pressed = new();
-        public bool IsPressed(string key) => _pressed.Contains(key);
+        internal bool IsPressed(string key) => _pressed.Contains(key);
 
         public void Press(string key) => Set(key, _pressed.Add(key));
         public void Release(string key) => Set(key, _pressed.Remove(key));

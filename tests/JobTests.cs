@@ -157,7 +157,7 @@ public class JobTests
     {
         var bubble = EnterLevel1()[0];
         var fluid = SelectLevel.Instance.CurrentLevel.Fluid;
-        fluid.transform.parent.rotation = Quaternion.Euler(0, 0, 90);
+        fluid.transform.parent.rotation = Quaternion.AngleAxis(90, Vector3.forward);
         bubble.transform.position = new Vector3(0.3f, 0.3f, 0); // (0.3, -0.3) in the level
         // what the GPU would have left: particle 0 in cell key 0 near the bubble, moving along the level's x at 5
         Scene.Get<int[]>(fluid, "_startIndices")[0] = 0;
@@ -278,7 +278,7 @@ public class JobTests
     public void Restart_EndsInsideTheSameLevelAtNormalSpeed()
     {
         EnterLevel1();
-        SelectLevel.Instance.CurrentLevel.transform.rotation = Quaternion.Euler(0, 0, 40);
+        SelectLevel.Instance.CurrentLevel.transform.rotation = Quaternion.AngleAxis(40, Vector3.forward);
         Tap("r");
         Scene.Frames(5);
         Assert.Equal(1.3f, Time.timeScale);
