@@ -194,7 +194,7 @@ public class FluidSimulation : MonoBehaviour
         _spatialLookupBuffer    = new ComputeBuffer(_particleNums, 4 + 4);
         _startIndicesBuffer     = new ComputeBuffer(_particleNums, 4);
         _interactionForcesBuffer = new ComputeBuffer(MAX_INTERACTION_FORCE_NUM, (2 + 2 + 2) * 4);
-        _boxCollidersBuffer     = new ComputeBuffer(MAX_BOX_COLLIDER_NUM, (2 + 2) * 4);
+        _boxCollidersBuffer     = new ComputeBuffer(_boxColliders.Length, (2 + 2) * 4);
     }
 
     private void OnDisable()
@@ -270,6 +270,7 @@ public class FluidSimulation : MonoBehaviour
             }
         }
 
+        Array.Resize(ref _boxColliders, Mathf.Max(_boxColliders.Length, boundingBoxCells.Count));
         var cellSize = mapCollider.cellSize.x;
         for (var i = 0; i < boundingBoxCells.Count; ++i)
         {
@@ -313,7 +314,7 @@ public class FluidSimulation : MonoBehaviour
     private void PassDataToShader()
     {
         _posDiffer = transform.position          - _lastPos;
-        _rotDiffer = (transform.rotation.eulerAngles.z - _lastRotZ) % 360;
+        _rotDiffer = Mathf.DeltaAngle(_lastRotZ, transform.rotation.eulerAngles.z);
         _lastPos   = transform.position;
         _lastRotZ  = transform.rotation.eulerAngles.z;
 

@@ -7,6 +7,7 @@ using Bubble.Level.Components;
 using Fluid;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using White.Core.Input;
 using Xunit;
@@ -94,7 +95,9 @@ public class JobTests
     {
         EnterLevel1();
         var level = SelectLevel.Instance.CurrentLevel.transform;
-        Hold("d", 50);
+        Hold("d", 2); // across 0/360 the fluid's inertia takes the small step, not 358 degrees
+        Assert.InRange(Scene.Get<float>(SelectLevel.Instance.CurrentLevel.Fluid, "_rotDiffer"), -2f, 0f);
+        Hold("d", 48);
         Assert.Equal(300, level.eulerAngles.z, 0);
         Hold("a", 25);
         Assert.Equal(330, level.eulerAngles.z, 0);
@@ -132,6 +135,15 @@ public class JobTests
         Assert.InRange(count, 2, 4); // 7 tiles, merged
         Assert.All(tiles, t => Assert.Contains(boxes, b =>
             Mathf.Abs(t.Item1 + 0.5f - b.pos.x) < b.extend.x && Mathf.Abs(t.Item2 + 0.5f - b.pos.y) < b.extend.y));
+        // 22 more runs than those: more than the first 20 boxes, all become colliders
+        Tap("escape");
+        Scene.Frames(30);
+        var map = Scene.Get<Tilemap>(Scene.Get<System.Collections.Generic.List<Level>>(SelectLevel.Instance, "levels")[0].Fluid, "mapCollider");
+        for (var x = -10; x <= 10; x += 2) map.SetTile(new Vector3Int(x, 5), new TileBase());
+        for (var x = -10; x <= 10; x += 2) map.SetTile(new Vector3Int(x, 7), new TileBase());
+        Tap("enter");
+        Scene.Frames(30);
+        Assert.Equal(count + 22, Scene.Get<int>(SelectLevel.Instance.CurrentLevel.Fluid, "_validBoxCollidersNum"));
     }
 
     [Fact]
@@ -150,6 +162,11 @@ public class JobTests
         Assert.Equal(1.2f, bubble.Radius, 3);
         Assert.Equal(1.7f, bubble.GetComponent<Rigidbody2D>().mass, 3);
         Assert.Equal(0.8f, bubble.GetComponent<CircleCollider2D>().radius, 3);
+        PlayerLoop.Frame();
+        for (var i = 0; i < 30; i++) distances[i] = i;
+        bubble.ChangeNum(25, new Vector2(0.2f, 1)); // toward point 29: the removal wraps past the ring's end
+        Assert.Equal(Enumerable.Range(4, 25).Select(i => (float)i), distances);
+        Assert.Equal(25, bubble.SpriteShape.spline.GetPointCount());
     }
 
     [Fact]

@@ -270,12 +270,12 @@ namespace Bubble
             {
                 for (var i = pointsNum - num - 1 + insertPos; i >= insertPos; i--)
                 {
-                    i %= _pointsDis.Count;
-                    _pointsDis.RemoveAt(i);
-                    _pointsForce.RemoveAt(i);
-                    _pointsSpeed.RemoveAt(i);
-                    _pointsPos.RemoveAt(i);
-                    SpriteShape.spline.RemovePointAt(i);
+                    var index = insertPos < _pointsDis.Count ? insertPos : 0;
+                    _pointsDis.RemoveAt(index);
+                    _pointsForce.RemoveAt(index);
+                    _pointsSpeed.RemoveAt(index);
+                    _pointsPos.RemoveAt(index);
+                    SpriteShape.spline.RemovePointAt(index);
                 }
             }
             
