@@ -139,8 +139,11 @@ public class JobTests
         Tap("escape");
         Scene.Frames(30);
         var map = Scene.Get<Tilemap>(Scene.Get<System.Collections.Generic.List<Level>>(SelectLevel.Instance, "levels")[0].Fluid, "mapCollider");
-        for (var x = -10; x <= 10; x += 2) map.SetTile(new Vector3Int(x, 5), new TileBase());
-        for (var x = -10; x <= 10; x += 2) map.SetTile(new Vector3Int(x, 7), new TileBase());
+        for (var x = -10; x <= 10; x += 2)
+        {
+            map.SetTile(new Vector3Int(x, 5), new TileBase());
+            map.SetTile(new Vector3Int(x, 7), new TileBase());
+        }
         Tap("enter");
         Scene.Frames(30);
         Assert.Equal(count + 22, Scene.Get<int>(SelectLevel.Instance.CurrentLevel.Fluid, "_validBoxCollidersNum"));
