@@ -76,7 +76,7 @@ public class FluidSimulation : MonoBehaviour
     private Vector2[] _velocities;
     private float[]   _densities;
 
-    private LoopUpEntry[]          _spatialLookUp;
+    private LookUpEntry[]          _spatialLookUp;
     private int[]                  _startIndices;
     private InteractionForceParam[] _interactionForces;
     private BoxColliderParam[]     _boxColliders;
@@ -85,7 +85,7 @@ public class FluidSimulation : MonoBehaviour
     private float4x4 _blurMatrix;
 
     // buffers
-    private ComputeBuffer _positionsBuffers;
+    private ComputeBuffer _positionsBuffer;
     private ComputeBuffer _predictedPositionsBuffer;
     private ComputeBuffer _velocitiesBuffer;
     private ComputeBuffer _densitiesBuffer;
@@ -142,7 +142,7 @@ public class FluidSimulation : MonoBehaviour
         _predictedPositions = new Vector2[_particleNums];
         _velocities        = new Vector2[_particleNums];
         _densities         = new float[_particleNums];
-        _spatialLookUp     = new LoopUpEntry[_particleNums];
+        _spatialLookUp     = new LookUpEntry[_particleNums];
         _startIndices      = new int[_particleNums];
 
         _interactionForces = new InteractionForceParam[MAX_INTERACTION_FORCE_NUM];
@@ -159,7 +159,7 @@ public class FluidSimulation : MonoBehaviour
 
         // 配置初始位置
         var interval   = set.Spacing + (set.ParticleSize * 2);
-        var c1 = mapCollider.GetComponent<TilemapCollider2D>();
+        var tilemapCollider = mapCollider.GetComponent<TilemapCollider2D>();
         for (var i = 0; i < set.VerticalNums; ++i)
         {
             for (var j = 0; j < set.HorizontalNums; ++j)
@@ -170,14 +170,14 @@ public class FluidSimulation : MonoBehaviour
                 {
                     x = UnityEngine.Random.Range(-set.HorizontalNums / 2f * interval, set.HorizontalNums / 2f * interval);
                     y = UnityEngine.Random.Range(-set.VerticalNums / 2f * interval, set.VerticalNums / 2f * interval);
-                } while (c1.OverlapPoint(new Vector2(x, y)));
+                } while (tilemapCollider.OverlapPoint(new Vector2(x, y)));
 
                 var index = i * set.HorizontalNums + j;
                 _positions[index]          = new Vector2(x, y);
                 _predictedPositions[index] = new Vector2(x, y);
                 _velocities[index]         = Vector2.zero;
                 _densities[index]          = 0;
-                _spatialLookUp[index]      = new LoopUpEntry(0, 0);
+                _spatialLookUp[index]      = new LookUpEntry(0, 0);
                 _startIndices[index]       = -1;
             }
         }
@@ -187,7 +187,7 @@ public class FluidSimulation : MonoBehaviour
 
     private void OnEnable()
     {
-        _positionsBuffers       = new ComputeBuffer(_particleNums, 2 * 4);
+        _positionsBuffer       = new ComputeBuffer(_particleNums, 2 * 4);
         _predictedPositionsBuffer = new ComputeBuffer(_particleNums, 2 * 4);
         _velocitiesBuffer       = new ComputeBuffer(_particleNums, 2 * 4);
         _densitiesBuffer        = new ComputeBuffer(_particleNums, 4);
@@ -199,7 +199,7 @@ public class FluidSimulation : MonoBehaviour
 
     private void OnDisable()
     {
-        _positionsBuffers?.Release();
+        _positionsBuffer?.Release();
         _predictedPositionsBuffer?.Release();
         _velocitiesBuffer?.Release();
         _densitiesBuffer?.Release();
@@ -215,7 +215,6 @@ public class FluidSimulation : MonoBehaviour
         var              boundingBoxCells = new List<List<Vector2Int>>();
         HashSet<Vector2Int> cells = mapCollider
             .GetTilesPos()
-            .Where(cell => true)
             .ToHashSet();
 
         var allCells = new HashSet<Vector2Int>();
@@ -236,17 +235,17 @@ public class FluidSimulation : MonoBehaviour
 
             cells.Remove(cell);
 
-            var hasAroundCells = HasAroundCell(cell, cells)
+            var aroundOffsets = AroundCellOffsets(cell, cells)
                 .ToList();
 
-            if (!hasAroundCells.Any())
+            if (!aroundOffsets.Any())
             {
                 boundingBoxCells.Add(new List<Vector2Int> { cell });
             }
             else
             {
                 var items       = new List<Vector2Int> { cell };
-                var offsetCell = hasAroundCells.First();
+                var offsetCell = aroundOffsets.First();
                 var curCell     = cell + offsetCell;
 
                 while (cells.Contains(curCell))
@@ -343,7 +342,7 @@ public class FluidSimulation : MonoBehaviour
         SetDataAndBuffer(_interactionForcesBuffer, _interactionForces, kernel, InteractionForcesID);
         SetDataAndBuffer(_velocitiesBuffer,        _velocities,        kernel, VelocitiesId);
         SetDataAndBuffer(_predictedPositionsBuffer,  _predictedPositions,  kernel, PredictedPositionsId);
-        SetDataAndBuffer(_positionsBuffers,        _positions,        kernel, PositionsId);
+        SetDataAndBuffer(_positionsBuffer,        _positions,        kernel, PositionsId);
         fluidShader.Dispatch(kernel, _particleThreadX, 1, 1);
 
         _velocitiesBuffer.GetData(_velocities);
@@ -398,14 +397,14 @@ public class FluidSimulation : MonoBehaviour
         SetDataAndBuffer(_startIndicesBuffer,      _startIndices,      kernel, StartIndicesId);
         SetDataAndBuffer(_spatialLookupBuffer,     _spatialLookUp,     kernel, SpatialLookupId);
         SetDataAndBuffer(_predictedPositionsBuffer, _predictedPositions, kernel, PredictedPositionsId);
-        SetDataAndBuffer(_positionsBuffers,        _positions,        kernel, PositionsId);
+        SetDataAndBuffer(_positionsBuffer,        _positions,        kernel, PositionsId);
         SetDataAndBuffer(_velocitiesBuffer,        _velocities,        kernel, VelocitiesId);
         SetDataAndBuffer(_boxCollidersBuffer,     _boxColliders,     kernel, BoxCollidersID);
 
         fluidShader.Dispatch(kernel, _particleThreadX, 1, 1);
 
         _velocitiesBuffer.GetData(_velocities);
-        _positionsBuffers.GetData(_positions);
+        _positionsBuffer.GetData(_positions);
     }
 
     private void OutputToTexture()
@@ -414,7 +413,7 @@ public class FluidSimulation : MonoBehaviour
         var kernel = _drawHandle;
         SetDataAndBuffer(_densitiesBuffer, _densities, kernel, DensitiesId);
         SetDataAndBuffer(_velocitiesBuffer, _velocities, kernel,VelocitiesId);
-        SetDataAndBuffer(_positionsBuffers,  _positions,  kernel,PositionsId);
+        SetDataAndBuffer(_positionsBuffer,  _positions,  kernel,PositionsId);
         fluidShader.Dispatch(kernel, _particleThreadX, 1, 1);
         
         for (int i = 0; i < set.Iteration; i++)
@@ -494,13 +493,13 @@ public class FluidSimulation : MonoBehaviour
         return (uint)(cell.x * 15823 + cell.y * 9737333) % (uint)_particleNums;
     }
 
-    struct LoopUpEntry
+    struct LookUpEntry
     {
         public int Index;
 
         public readonly uint CellKey;
 
-        public LoopUpEntry(int index, uint cellKey)
+        public LookUpEntry(int index, uint cellKey)
         {
             Index   = index;
             CellKey = cellKey;
@@ -541,24 +540,24 @@ public class FluidSimulation : MonoBehaviour
         }
     }
     
-    private static IEnumerable<Vector2Int> HasAroundCell(Vector2Int cell, HashSet<Vector2Int> cells)
+    private static IEnumerable<Vector2Int> AroundCellOffsets(Vector2Int cell, HashSet<Vector2Int> cells)
     {
         for (var dy = -1; dy <= 1; dy++)
         {
             for (var dx = -1; dx <= 1; ++dx)
             {
-                Vector2Int area = new(dx,dy);
+                Vector2Int offset = new(dx,dy);
 
-                if (area == Vector2Int.zero)
+                if (offset == Vector2Int.zero)
                 {
                     continue;
                 }
 
-                var aroundCell = cell + area;
+                var aroundCell = cell + offset;
 
                 if (cells.Contains(aroundCell))
                 {
-                    yield return area;
+                    yield return offset;
                 }
             }
         }
