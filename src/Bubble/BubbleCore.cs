@@ -109,9 +109,9 @@ namespace Bubble
                 {
                     if (j == 0)
                         continue;
-                    var index1 = (i + j +  pointsNum) % pointsNum;
+                    var neighborIndex = (i + j +  pointsNum) % pointsNum;
                     var mul = 1 / Mathf.Abs(j);
-                    var off = _pointsDis[index1] - _pointsDis[i];
+                    var off = _pointsDis[neighborIndex] - _pointsDis[i];
                     sum += off * mul;
                     count += mul;
                 }
@@ -135,16 +135,15 @@ namespace Bubble
                 };
                 var raycastHits2D = new RaycastHit2D[2];
                 Physics2D.Raycast(transform.position, GetPointDir(i), filter, raycastHits2D, _pointsDis[i]);
-                var fRaycast = raycastHits2D[0].collider == polygonTrigger ? raycastHits2D[1] : raycastHits2D[0];
-                var hit = fRaycast.collider;
+                var nearestHit = raycastHits2D[0].collider == polygonTrigger ? raycastHits2D[1] : raycastHits2D[0];
+                var hit = nearestHit.collider;
                 
-                var dis = fRaycast.distance;
-                var min = minRadius;
+                var dis = nearestHit.distance;
                 var max = Mathf.Max(minRadius, hit ? dis : maxRadius);
                 
-                if (_pointsDis[i] < min)   // 没碰到边缘，低于理论最小
+                if (_pointsDis[i] < minRadius)   // 没碰到边缘，低于理论最小
                 {
-                    _pointsDis[i] = min;
+                    _pointsDis[i] = minRadius;
                     _pointsSpeed[i] = 0f;
 
                 }
@@ -196,7 +195,7 @@ namespace Bubble
                 spriteShape.spline.SetPosition(i, _localPointsPos[i]);
             }
             spriteShape.spline.SetTangentMode(i, ShapeTangentMode.Continuous);
-            var dir = Extensions.Rotate(Extensions.Rotate(Vector2.up, i * 360f / pointsNum), 90);
+            var dir = Vector2.up.Rotate(i * 360f / pointsNum).Rotate(90);
             var dis = dir * (set.TangentLength * _pointsDis[i] / radius);
             spriteShape.spline.SetLeftTangent(i, -dis);
             spriteShape.spline.SetRightTangent(i, dis);
@@ -300,7 +299,7 @@ namespace Bubble
             for (var i = 0; i < pointsNum; i++)
             {
                 Gizmos.DrawLine(transform.position,
-                    (Vector3)((Vector2)transform.position + Vector2.up.Rotate(i * 360f / pointsNum) * radius));
+                    (Vector2)transform.position + Vector2.up.Rotate(i * 360f / pointsNum) * radius);
             }
         }
     }

@@ -50,7 +50,7 @@ namespace Bubble
                 BubbleEffect.Instance.PlaySound();
                 _coolTimer.StartTimer(coolTime);
                 BubbleEffect.Instance.PlayParticle(_bubble);
-                if (_bubble.PointsNum > 8)
+                if (_bubble.PointsNum > BubbleCore.MIN_NUM)
                 {
                     _bubble.ChangeNum(_bubble.PointsNum - spongeLoss, dir);
                 }
@@ -79,7 +79,7 @@ namespace Bubble
                     BubbleLocate.Instance.Release(other);
                 }
             }
-            else if (_bubble.PointsNum > 8 && (collision.relativeVelocity.magnitude > togetherSplitNeedSpeed.y / _bubble.Radius || collision.gameObject.CompareTag("IronBall")))
+            else if (_bubble.PointsNum > BubbleCore.MIN_NUM && (collision.relativeVelocity.magnitude > togetherSplitNeedSpeed.y / _bubble.Radius || collision.gameObject.CompareTag("IronBall")))
             {
                 // 大撞小，太大就破裂
                 BubbleEffect.Instance.PlaySound();
