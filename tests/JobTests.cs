@@ -337,9 +337,9 @@ public class JobTests
     }
 
     [Fact]
-    public void Camera_ProbeComesBack()
+    public void Camera_ShakeComesBack()
     {
-        MainCam.Instance.Probe(new Vector2(1, 1));
+        MainCam.Instance.Shake(new Vector2(1, 1));
         Scene.Frames(8);
         Assert.True(MainCam.Instance.transform.position.x > 0.5f);
         Scene.Frames(20);

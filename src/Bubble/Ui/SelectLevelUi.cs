@@ -14,7 +14,7 @@ namespace Bubble.Ui
     {
         [SerializeField] private SelectLevel selectLevel;
         [SerializeField] private Text levelText;
-        [SerializeField] private float probeDistance = 0.3f;
+        [SerializeField] private float shakeDistance = 0.3f;
         [SerializeField] private float duration = 0.3f;
         private Func<Bounds> _levelBound;
 
@@ -35,7 +35,7 @@ namespace Bubble.Ui
         // -1 左, 1 右, 0 不能进入
         private void Warn(int dir)
         {
-            MainCam.Instance.Probe(dir == 0 ? Vector2.down * probeDistance : Vector2.right * (dir * probeDistance));
+            MainCam.Instance.Shake(dir == 0 ? Vector2.down * shakeDistance : Vector2.right * (dir * shakeDistance));
         }
 
         private void EnterLevel((float, Action) enter)

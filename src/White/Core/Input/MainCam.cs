@@ -37,7 +37,7 @@ namespace White.Core.Input
         }
 
         // 镜头位移震动
-        public void Probe(Vector2 offset, float duration = 0.4f)
+        public void Shake(Vector2 offset, float duration = 0.4f)
         {
             transform.DOKill();
             var seq = DOTween.Sequence(transform);
