@@ -14,8 +14,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of ../shared/JOBS.md and the rules they rest on, each through a fresh scene of the start.
-public class JobTests
+// One test for each thing a player does, then the rules beneath them, each on a fresh scene of the start.
+public class GameTests
 {
     private readonly Scene _scene = new();
 
