@@ -15,7 +15,7 @@ namespace Bubble
     {
         public const int MIN_NUM = 8;
 
-        [Range(8, 40)]
+        [Range(MIN_NUM, 40)]
         [SerializeField]
         private int pointsNum = 8;
         
